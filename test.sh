@@ -15,4 +15,4 @@ CONF
 PATH="$PATH:/usr/sbin" chronyd -x -u root -f "$ntp/chrony.conf"
 trap 'kill "$(cat "$ntp/chronyd.pid")"; rm -rf "$ntp"' EXIT
 dotnet build MobileLines.slnx
-xvfb-run -a dotnet test MobileLines.slnx --no-build
+xvfb-run -a dotnet test MobileLines.slnx --no-build -m:1
