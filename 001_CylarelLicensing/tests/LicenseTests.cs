@@ -40,6 +40,7 @@ namespace Cylarel.Licensing.Tests
             License oLicense = TestLicense.Load(new LicensedThing { LicenseFileName = sAbsolute });
             Assert.False(oLicense.IsValid);
             Assert.Contains("Product: " + typeof(LicensedThing).Assembly.GetCustomAttribute<AssemblyProductAttribute>().Product, oLicense.IllegalValidator);
+            File.Delete(sAbsolute);
         }
 
         [Fact]
@@ -60,6 +61,9 @@ namespace Cylarel.Licensing.Tests
             oModule.DefineManifestResource("Licenses.Embedded.lic", new MemoryStream(TestLicense.Encrypt(TestLicense.Xml())), ResourceAttributes.Public);
             oBuilder.Save("EmbeddedLicence.dll");
             Assembly oAssembly = Assembly.LoadFile(Path.Combine(sFolder, "EmbeddedLicence.dll"));
+            File.Delete(Path.Combine(sFolder, "EmbeddedLicence.dll"));
+            // A resource is found by its whole name or by a suffix that follows a dot.
+            Assert.Null(ResourceLoader.GetResourceStream(oAssembly, "bedded.lic"));
 
             TestLicense.Write(TestLicense.Xml(abSigned: false), Path.Combine(TestLicense.Folder, "Embedded.lic"));
             LicensedThing oThing = new LicensedThing { LicenseFileName = "Embedded.lic", EmbeddedOnly = true, EmbeddedLicenseAssembly = oAssembly };

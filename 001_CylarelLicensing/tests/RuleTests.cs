@@ -29,7 +29,7 @@ namespace Cylarel.Licensing.Tests
         }
 
         [Fact]
-        public void FindsResourcesByNameOrDottedSuffix()
+        public void FindsNoResourceWithoutAssemblyOrName()
         {
             Assembly oAssembly = typeof(ResourceLoader).Assembly;
             Assert.Null(ResourceLoader.GetResourceStream(null, "a.lic"));
@@ -43,6 +43,14 @@ namespace Cylarel.Licensing.Tests
             Assert.Equal(typeof(MobileLicenseProvider), new LicenseProviderAttribute(typeof(MobileLicenseProvider).AssemblyQualifiedName).LicenseProvider);
             Assert.Null(new LicenseProviderAttribute("No.Such.Provider").LicenseProvider);
             Assert.Null(LicenseManager.Validate(typeof(RuleTests), this));
+        }
+
+        [Fact]
+        public void RefusesInstanceWithoutKeyProvider()
+        {
+            Assert.Equal("Your license is invalid", Assert.Throws<System.ComponentModel.LicenseException>(
+                () => new MobileLicenseProvider().GetLicense(typeof(RuleTests), this, true)).Message);
+            Assert.Null(new MobileLicenseProvider().GetLicense(typeof(RuleTests), this, false));
         }
     }
 }
