@@ -77,7 +77,6 @@ namespace Cylarel.Licensing.Tests
             TestLicense.Write(TestLicense.Xml("ExpirationRuns=\"2\""));
             Assert.Equal(1, TestLicense.Load().RunsLeft);
             Assert.Equal(0, TestLicense.Load().RunsLeft);
-            TestLicense.Load();
             Assert.Equal("Your license has been expired", Refusal());
         }
 
@@ -99,7 +98,6 @@ namespace Cylarel.Licensing.Tests
         public void ExtensionWithHigherIdRestartsExpiredTrial()
         {
             TestLicense.Write(TestLicense.Xml("ExpirationRuns=\"1\""));
-            TestLicense.Load();
             TestLicense.Load();
             Refusal();
 
@@ -206,6 +204,14 @@ namespace Cylarel.Licensing.Tests
             Assert.Equal("UnlockKey", oLicense.IllegalValidator);
             oLicense.UnlockKey = sGrouped;
             Assert.True(oLicense.IsValid);
+
+            // A double check wants the given key to match the key that the licence stores.
+            oLicense = LoadWithFormat("UnlockKey=\"" + sGrouped + "\"", "UnlockKey", "VerifyUnlockKey");
+            oLicense.DoubleCheckUnlockKey = true;
+            oLicense.UnlockKey = sGrouped;
+            Assert.True(oLicense.IsValid);
+            oLicense.UnlockKey = "0000-0000";
+            Assert.False(oLicense.IsValid);
         }
 
         [Fact]
@@ -230,7 +236,7 @@ namespace Cylarel.Licensing.Tests
             Assert.Equal("7", TestLicense.Load().GetCustomValue("Level"));
 
             Assert.Equal("secret", oLicense.Decrypt(Convert.ToBase64String(TestLicense.Encrypt("secret")), TestLicense.Key));
-            Assert.Equal("secret", oLicense.Decrypt(new MemoryStream(TestLicense.Encrypt("secret")), TestLicense.Key).TrimEnd('\0'));
+            Assert.Equal("secret", oLicense.Decrypt(new MemoryStream(TestLicense.Encrypt("secret")), TestLicense.Key));
         }
 
         [Fact]

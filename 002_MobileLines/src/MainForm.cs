@@ -438,7 +438,7 @@ namespace MobileLines
 									break;
 								case 7: m_Pretender.Current = m_Pretender.Current + 18;
 									break;
-								case 8: m_Pretender.Current = m_Pretender.Current + 24;
+								case 8: m_Pretender.Current = m_Pretender.Current + 28;
 									break;
 								case 9: m_Pretender.Current = m_Pretender.Current + 42;
 									break;

@@ -776,8 +776,7 @@ namespace Cylarel.Licensing.Mobile {
         {
             get
             {
-                // A result of -1 means no run limit. Because Count can reach ExpirationRuns + 1,
-                // this can go to -1 at the end of a trial as well.
+                // A result of -1 means no run limit.
                 int RunsLeft = -1;
                 XmlElement xeCust = (XmlElement)m_xmlLicenseDoc.SelectSingleNode("//Customer");
                 if (xeCust != null)
@@ -1080,11 +1079,11 @@ namespace Cylarel.Licensing.Mobile {
                                     {
                                         int Count = int.Parse(xeCust.GetAttribute("Count"));
                                         // The count is compared before it is incremented. With
-                                        // ExpirationRuns = 3, the stored Count goes 1, 2, 3, 4,
-                                        // and the run that finds 4 is the first one refused. That
-                                        // allows four runs in total, including the run that stored
-                                        // "1".
-                                        if (Count <= ExpirationRuns)
+                                        // ExpirationRuns = 3, the stored Count goes 1, 2, 3, and
+                                        // the run that finds 3 is the first one refused. That
+                                        // allows three runs in total, including the run that
+                                        // stored "1".
+                                        if (Count < ExpirationRuns)
                                         {
                                             bExpired = false;
                                             Count++;

@@ -494,7 +494,7 @@ namespace Cylarel.Licensing.Mobile
                             sBaseUnlockKey = sBaseUnlockKey.Replace("-", "");
                         if (sBaseUnlockKey == sFinalUnlockKey)
                         {
-                            return VerifyUnlockKey(sBaseUnlockKey);
+                            return VerifyUnlockKey(xeCustomer.GetAttribute("UnlockKey"));
                         }
                     }
                     else
@@ -1108,12 +1108,12 @@ namespace Cylarel.Licensing.Mobile
 
             CryptoStream aoStream = new CryptoStream(aoEncrypted, aoDecryptor, CryptoStreamMode.Read);
 
-            aoStream.Read(baDecryptedKey, 0, (int)aoEncrypted.Length);
+            int iRead = aoStream.Read(baDecryptedKey, 0, (int)aoEncrypted.Length);
             aoStream.Close();
 
             UTF8Encoding aoUTF8Encoding = new UTF8Encoding();
 
-            string sDecryptedKey = aoUTF8Encoding.GetString(baDecryptedKey, 0, baDecryptedKey.Length);
+            string sDecryptedKey = aoUTF8Encoding.GetString(baDecryptedKey, 0, iRead);
 
             return sDecryptedKey;
         }
