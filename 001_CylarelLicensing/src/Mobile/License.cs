@@ -1109,10 +1109,10 @@ namespace Cylarel.Licensing.Mobile {
                             }
                         }
                     }
-                    // Once IsExpired=True is stored, line 922 short-circuits every later call, so
-                    // an expired state persists until the Customer element is replaced. One case
-                    // that does this is an extension with a higher ExtensionID, which strips the
-                    // attribute.
+                    // Once IsExpired=True is stored, the IsExpired attribute check at the top of this
+                    // getter short-circuits every later call, so an expired state persists until the
+                    // Customer element is replaced. One case that does this is an extension with a
+                    // higher ExtensionID, which strips the attribute.
                     if (bExpired)
                     {
                         xeCust.SetAttribute("IsExpired", Boolean.TrueString);
