@@ -96,9 +96,9 @@ namespace MobileLines
 
 			m_Settings = new Settings();
 
-			for(int ii = 0; ii < 9; ii++)
+			for(int ii = 0; ii < FIELD_SIZE; ii++)
 			{
-				for(int jj = 0; jj < 9; jj++)
+				for(int jj = 0; jj < FIELD_SIZE; jj++)
 				{
 					m_pnlGameField[ii, jj] = new Cell();
 					m_pnlGameField[ii, jj].Width = 20;
@@ -311,16 +311,16 @@ namespace MobileLines
 			{
 				// This is an exchange sort. Each entry is compared with every later sibling, and
 				// the higher score moves forward.
-				for(XmlElement j = (XmlElement) (oXmlRes.NextSibling); (object) j != null; j = (XmlElement)(j.NextSibling))
+				for(XmlElement oNextRes = (XmlElement) (oXmlRes.NextSibling); oNextRes != null; oNextRes = (XmlElement)(oNextRes.NextSibling))
 				{
 					int iScore = int.Parse(oXmlRes.GetAttribute("Score"));
-					int iScore2 = int.Parse(j.GetAttribute("Score"));
+					int iScore2 = int.Parse(oNextRes.GetAttribute("Score"));
 					if(iScore < iScore2)
 					{
-						string sTmp = j.GetAttribute("Name");
-						j.SetAttribute("Name", oXmlRes.GetAttribute("Name"));
+						string sTmp = oNextRes.GetAttribute("Name");
+						oNextRes.SetAttribute("Name", oXmlRes.GetAttribute("Name"));
 						oXmlRes.SetAttribute("Name", sTmp);
-						j.SetAttribute("Score", iScore.ToString());
+						oNextRes.SetAttribute("Score", iScore.ToString());
 						oXmlRes.SetAttribute("Score", iScore2.ToString());
 					}// if iScore < iScore2
 				}// for i
@@ -350,11 +350,11 @@ namespace MobileLines
 			XmlDocument oXmlDoc = ReadResultList();
 
 			int iMorePts = 0;
-			int j;
+			int iScore;
 			foreach(XmlElement oXmlRes in oXmlDoc.DocumentElement.ChildNodes)
 			{
-				j = int.Parse(oXmlRes.GetAttribute("Score"));
-				if(j > m_Pretender.Current)
+				iScore = int.Parse(oXmlRes.GetAttribute("Score"));
+				if(iScore > m_Pretender.Current)
 				{
 					iMorePts++;
 				}
