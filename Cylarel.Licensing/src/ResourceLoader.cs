@@ -115,12 +115,12 @@ namespace Cylarel.Licensing
 		public static bool IsNumeric(string asStr) 
 		{
 			// The current culture's separator is tried first. The en-US form is the fallback.
-			bool numericInBritish = IsNumeric(asStr, NumericTemplate);
-			if (!numericInBritish) 
+			bool bNumeric = IsNumeric(asStr, NumericTemplate);
+			if (!bNumeric) 
 			{
-				numericInBritish = IsNumeric(asStr, USNumericTemplate);
+				bNumeric = IsNumeric(asStr, USNumericTemplate);
 			}
-			return numericInBritish;
+			return bNumeric;
 		}
 
 		/// <summary>
